@@ -50,6 +50,7 @@ namespace quameVik.CoreCefSharp
         private readonly Dictionary<string, object> _remoteHost = new Dictionary<string, object>();
 
         private CoreWebView2Environment _webView2Environment;
+        private Task _environmentCreation;
         private Dictionary<int, KeyValuePair<string, object>> _menuMethods;
         private int _redirectCount;
         private readonly object _syncLock = new object();
@@ -128,7 +129,7 @@ namespace quameVik.CoreCefSharp
                         y: event.clientY,
                         FileList: fileList
                     });
-                })}();";
+                })})();";
             }
 
             if (!script.IsEmpty())
@@ -1238,7 +1239,7 @@ namespace quameVik.CoreCefSharp
 
                             if (custMenu != null)
                             {
-                                e.MenuItems.Insert(++count, custMenu);
+                                e.MenuItems.Add(custMenu);
                             }
                         }
                     }
@@ -1298,7 +1299,7 @@ namespace quameVik.CoreCefSharp
                 UncaughtError?.Invoke(sender, e));
         }
 
-        private async void InitializeWebView2Environment()
+        private async Task InitializeWebView2Environment()
         {
             var cachepath = "";
 
@@ -1637,6 +1638,39 @@ namespace quameVik.CoreCefSharp
             }
         }
 
+        private async Task InitializeAsync(string url)
+        {
+            lock (_syncLock)
+            {
+                if (_isInitializing || _isInitialized) return;
+                _isInitializing = true;
+            }
+
+            try
+            {
+                InitialWebView2Events();
+                await _environmentCreation;
+                await _webView.EnsureCoreWebView2Async(_webView2Environment);
+
+                InitializeCoreWebEvents();
+                CreateCustomContextMenu();
+
+                _webView.Visible = true;
+                Url = url;
+                _webView.Source = new Uri(url);
+                _isInitialized = true;
+            }
+            catch (Exception ex)
+            {
+                LogContext.Log(ex, nameof(InitializeAsync));
+                OnUncaughtError(this, new UncaughtEventArgs(ex));
+            }
+            finally
+            {
+                _isInitializing = false;
+            }
+        }
+
         private void InitialWebView2Events()
         {
             _webView.CoreWebView2InitializationCompleted += OnInitializationCompleted;
@@ -1671,7 +1705,7 @@ namespace quameVik.CoreCefSharp
 
             LogContext.Log($"{DateTime.Now:G} from ctor", nameof(InitializeWebView2));
 
-            InitializeWebView2Environment();
+            _environmentCreation = InitializeWebView2Environment();
 
             _webView = new WebView2
             {

@@ -1,0 +1,15 @@
+// Stands in for the Microsoft Edge WebView2 browser off Windows: a plain stand-in, not the browser.
+using System;
+
+namespace Microsoft.Web.WebView2.Core
+{
+    public class CoreWebView2DOMContentLoadedEventArgs : EventArgs
+    {
+        internal CoreWebView2DOMContentLoadedEventArgs(ulong navigationId)
+        {
+            NavigationId = navigationId;
+        }
+
+        public ulong NavigationId { get; }
+    }
+}

@@ -1,0 +1,16 @@
+// Stands in for the Microsoft Edge WebView2 browser off Windows: a plain stand-in, not the browser.
+using System;
+
+namespace Microsoft.Web.WebView2.Core
+{
+    public class CoreWebView2Deferral : IDisposable
+    {
+        internal CoreWebView2Deferral()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
