@@ -97,7 +97,7 @@ namespace quameVik.CoreCefSharp
 
             if (AllowDrop || AllowWebBrowserDrop)
             {
-                script = @"(function() {
+                script += @"(function() {
                 document.addEventListener('dragenter', event => {
                     event.preventDefault();
                      window.chrome.webview.postMessage({

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,6 +21,8 @@ namespace quameVik.CoreCefSharp.Tests
     {
         private static readonly Lazy<SynchronizationContext> Context = new Lazy<SynchronizationContext>(Start);
 
+        private static readonly List<Exception> Errors = new List<Exception>();
+
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "edgeview-tests-" + Guid.NewGuid().ToString("N"));
 
         private static SynchronizationContext Start()
@@ -28,6 +31,7 @@ namespace quameVik.CoreCefSharp.Tests
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
+                Application.ThreadException += (s, e) => Errors.Add(e.Exception);
                 CefSharpSetting.LogFolder = Folder;
                 EdgeView.Initialize();
                 context = SynchronizationContext.Current;
@@ -56,6 +60,7 @@ namespace quameVik.CoreCefSharp.Tests
                 }
             }, null);
             Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the test did not end");
+            Assert.Empty(Errors);
         }
 
         public static async Task Until(Func<bool> condition)
@@ -86,6 +91,12 @@ namespace quameVik.CoreCefSharp.Tests
             form.Show();
             await Until(() => navigated);
             return control;
+        }
+
+        public static string Log()
+        {
+            return string.Concat(Directory.GetFiles(Folder, "*.log").Select(file =>
+                new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd()));
         }
 
         public static CoreWebView2 Browser(this WebView2Control control)
