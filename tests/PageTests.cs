@@ -40,7 +40,7 @@ namespace quameVik.CoreCefSharp.Tests
                 var browser = control.Browser();
                 browser.PageAnswer = script => "\"<body>answer</body>\"";
 
-                control.InvokeScript("document.title = 'x';");
+                control.InvokeScript("\uFEFF document.title = 'x';\n");
                 control.InvokeScript("f", 1, "a");
                 control.GetHtmlBodyTask("document.body.outerHTML");
                 control.ScrollTo(new System.Drawing.Point(0, 0));
