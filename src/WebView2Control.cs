@@ -1654,11 +1654,11 @@ namespace quameVik.CoreCefSharp
 
                 InitializeCoreWebEvents();
                 CreateCustomContextMenu();
+                _isInitialized = true;
 
                 _webView.Visible = true;
                 Url = url;
                 _webView.Source = new Uri(url);
-                _isInitialized = true;
             }
             catch (Exception ex)
             {

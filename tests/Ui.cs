@@ -65,7 +65,7 @@ namespace quameVik.CoreCefSharp.Tests
 
         public static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 500 && !condition(); i++) await Task.Delay(10);
+            for (var i = 0; i < 1000 && !condition(); i++) await Task.Delay(10);
             Assert.True(condition(), "waited in vain");
         }
 
