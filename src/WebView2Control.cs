@@ -54,7 +54,7 @@ namespace quameVik.CoreCefSharp
         private Dictionary<int, KeyValuePair<string, object>> _menuMethods;
         private int _redirectCount;
         private readonly object _syncLock = new object();
-        private static Dictionary<string, int> _historyPosition = new(MAX_CAPACITY);
+        private Dictionary<string, int> _historyPosition = new(MAX_CAPACITY);
         #endregion
 
         #region Event 
@@ -279,7 +279,7 @@ namespace quameVik.CoreCefSharp
 
         private async void ExecuteHtmlBody(string script)
         {
-            var result = await _coreWeb?.ExecuteScriptAsync(script);
+            var result = _coreWeb == null ? null : await _coreWeb.ExecuteScriptAsync(script);
 
             if (!result.IsEmpty())
             {
@@ -308,7 +308,7 @@ namespace quameVik.CoreCefSharp
                 if (_webView != null && !_webView.IsDisposed)
                 {
                     var script = "(function(){ var elm = document.getElementsByClassName('" + HttpUtility.JavaScriptStringEncode(tag) +
-                                 "');if (elm) { return elm[0].value;}; return '';})()";
+                                 "');if (elm.length) { return elm[0].value;}; return '';})()";
                     ExecuteHtmlBody(script);
                 }
             }
@@ -326,7 +326,7 @@ namespace quameVik.CoreCefSharp
             {
                 if (_webView != null && !_webView.IsDisposed)
                 {
-                    var script = "(function(){ var elm = document.getElementsByTagName('input');if (elm) { return elm[0].value;}; return '';})()";
+                    var script = "(function(){ var elm = document.getElementsByTagName('input');if (elm.length) { return elm[0].value;}; return '';})()";
                     ExecuteHtmlBody(script);
                 }
             }
@@ -346,7 +346,7 @@ namespace quameVik.CoreCefSharp
                 if (_webView != null && !_webView.IsDisposed)
                 {
                     var script = "(function(){ var elm = document.getElementsByClassName('" + HttpUtility.JavaScriptStringEncode(tag) +
-                                 "');if (elm) { return elm[0].innerText;}; return '';})()";
+                                 "');if (elm.length) { return elm[0].innerText;}; return '';})()";
                     ExecuteHtmlBody(script);
                 }
             }
@@ -364,7 +364,7 @@ namespace quameVik.CoreCefSharp
             {
                 if (_webView != null && !_webView.IsDisposed)
                 {
-                    var script = "(function(){ var elm = document.getElementsByTagName('input'); if (elm) { elm[0].value = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
+                    var script = "(function(){ var elm = document.getElementsByTagName('input'); if (elm.length) { elm[0].value = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
                     _coreWeb?.ExecuteScriptAsync(script);
                 }
             }
@@ -385,7 +385,7 @@ namespace quameVik.CoreCefSharp
                 if (_webView != null && !_webView.IsDisposed)
                 {
                     var script = "(function(){ var elm = document.getElementsByClassName('" + HttpUtility.JavaScriptStringEncode(tag) +
-                                 "'); if (elm) { elm[0].value = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
+                                 "'); if (elm.length) { elm[0].value = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
                     _coreWeb?.ExecuteScriptAsync(script);
                 }
             }
@@ -406,7 +406,7 @@ namespace quameVik.CoreCefSharp
                 if (_webView != null && !_webView.IsDisposed)
                 {
                     var script = "(function(){ var elm = document.getElementsByClassName('" + HttpUtility.JavaScriptStringEncode(tag) +
-                                 "'); if (elm) { elm[0].innerText = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
+                                 "'); if (elm.length) { elm[0].innerText = '" + HttpUtility.JavaScriptStringEncode(value) + "'; };})()";
                     _coreWeb?.ExecuteScriptAsync(script);
                 }
             }
@@ -621,7 +621,7 @@ namespace quameVik.CoreCefSharp
 
             async void ExecuteScroll()
             {
-                await _coreWeb?.ExecuteScriptAsync(script);
+                if (_coreWeb != null) await _coreWeb.ExecuteScriptAsync(script);
             }
         }
 
@@ -634,7 +634,7 @@ namespace quameVik.CoreCefSharp
         {
             var ace = CoreWebView2BrowsingDataKinds.AllProfile;
 
-            await _coreWeb?.Profile.ClearBrowsingDataAsync(ace, startTime, endTime);
+            if (_coreWeb != null) await _coreWeb.Profile.ClearBrowsingDataAsync(ace, startTime, endTime);
         }
 
 
@@ -983,7 +983,11 @@ namespace quameVik.CoreCefSharp
             }
             else
             {
-                if (_isAirdroidProtcol) return;
+                if (_isAirdroidProtcol)
+                {
+                    _webView2AsyncWait?.Set();
+                    return;
+                }
                 var errorCode = CefErrorCode.None;
                 var ErrorText = "None";
                 switch (e.WebErrorStatus)
@@ -1254,7 +1258,7 @@ namespace quameVik.CoreCefSharp
         private void OnCustomItemSelectedMenuItem(object sender, object e)
         {
             var contextmenu = (CoreWebView2ContextMenuItem)sender;
-            var kv = _menuMethods[contextmenu.CommandId];
+            var kv = _menuMethods.GetValue(contextmenu.CommandId);
             if (kv.Value != null)
             {
                 MenuObjectRepository.TryCallMethodAsync(kv.Key, kv.Value);
@@ -1348,7 +1352,7 @@ namespace quameVik.CoreCefSharp
 
                 args.Append("--enable-features=msDelayLoadAuthenticationManager ")
                     .Append("--enable-features=msEdgeBestEffortFenceForStartup ");
-                args.Append("--disabled-features=msHubApps ");
+                args.Append("--disable-features=msHubApps ");
                 args.Append("--enable-features=BackForwardCache ");
                 args.Append("--use-system-proxy-resolver --winhttp-proxy-resolver ");
                 args.Append("--edge-webview-is-background ");
@@ -1367,14 +1371,11 @@ namespace quameVik.CoreCefSharp
 
                 args.Append("--enable-features=IsolateOrigins,SitePerProcess,ProcessPerSite ");
                 args.Append("--disable-features=msAccountAutoSignIn ")
-                    .Append("--no-sandbox ")
                     .Append("--disable-java ")
                     .Append("--disable-blink-features=AutomationControlled ");
-                args.Append("--disable-features=msSmartScreenProtection "); 
                 args.Append("--enable-aggressive-domstorage-flushing ");
                 args.Append("--thread-priority=high ")
                     .Append("--process-per-site ");
-                args.Append("--enable-features=NetworkServiceInProcessWithoutSandbox ");
 
                 if (CefSharpSetting.Logseverity == CefLogSeverity.Disable)
                 {
@@ -1525,7 +1526,7 @@ namespace quameVik.CoreCefSharp
                 await Task.Run(() =>
                 {
                     _webView2AsyncWait?.Reset();
-                    this.InvokeOnUiThreadIfRequired(() => { _coreWeb?.Navigate(url); });
+                    this.InvokeOnUiThreadIfRequired(() => { if (_coreWeb != null) _coreWeb.Navigate(url); else _webView2AsyncWait?.Set(); });
                     _webView2AsyncWait?.WaitOne();
                 }, CancellationToken.None);
             }
@@ -1778,6 +1779,7 @@ namespace quameVik.CoreCefSharp
                 MenuObjectRepository?.UnRegister(MenuObjectRepository.RegisterMenuName);
                 _historyPosition?.Clear();
                 _historyPosition = null;
+                _webView2AsyncWait?.Dispose();
                 LoadingStateChanged = null;
                 Navigated = null;
                 NavigateError = null;

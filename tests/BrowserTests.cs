@@ -53,6 +53,7 @@ namespace quameVik.CoreCefSharp.Tests
 
                 var shown = control.Browser().OpenContextMenu();
                 Assert.Equal(new[] { "Command Copy", "Separator ", "Command Open" }, shown.Select(item => item.Kind + " " + item.Label));
+                shown[0].Choose();
                 shown[2].Choose();
                 Assert.Equal(new[] { "OpenPage target" }, repository.Calls);
             });

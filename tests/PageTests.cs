@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -81,9 +80,6 @@ namespace quameVik.CoreCefSharp.Tests
         {
             Ui.Run(async () =>
             {
-                // Any Dispose drops the controls' shared scroll history, as a new process has it
-                typeof(WebView2Control).GetField("_historyPosition", BindingFlags.NonPublic | BindingFlags.Static)
-                    .SetValue(null, new Dictionary<string, int>());
                 var completed = 0;
                 var events = new List<string>();
                 var control = await Ui.Show(Ui.Page(), c =>
@@ -117,6 +113,7 @@ namespace quameVik.CoreCefSharp.Tests
                 control.Navigated += (s, e) => navigated++;
                 control.Navigate(Ui.Page());
                 await Ui.Until(() => navigated == 1);
+                EdgeView.Create(Ui.Page(), 800, 600, "").Dispose();
                 control.Back();
                 await Ui.Until(() => browser.Scripts.Last() == "window.scrollTo({top: 300, behavior: 'smooth'});");
             });
