@@ -28,7 +28,7 @@ namespace quameVik.CoreCefSharp
         private PictureBox _picLoading;
         private bool _bIsShowGif = true;
 
-        #region Declare Fileds
+        #region Declare Fields
         private const int MaxRetryCount = 3;
         private const int MAX_CAPACITY = 50;
 
@@ -39,8 +39,8 @@ namespace quameVik.CoreCefSharp
         private string _preInitializeStartUrl = "";
         private DateTime _navdateTime;
         private bool _isDisposed;
-        private bool _isAirdroidProtcol;
-        private bool _InitializedCoreWebView2;
+        private bool _isAirdroidProtocol;
+        private bool _initializedCoreWebView2;
         private bool _enabledContextMenu;
         private bool _scrollBack;
         private bool _triggerNavigating;
@@ -943,7 +943,7 @@ namespace quameVik.CoreCefSharp
                 OnChangedProgress(0.1);
                 OnLoadingStateChanged(new LoadingStateChangedEventArgs(view.CanGoBack, view.CanGoForward, true));
 
-                _isAirdroidProtcol = e.Uri.StartsWithIgnoreCase("airdroid://") || e.Uri.StartsWithIgnoreCase("weixin://");
+                _isAirdroidProtocol = e.Uri.StartsWithIgnoreCase("airdroid://") || e.Uri.StartsWithIgnoreCase("weixin://");
 
                 if (!e.Uri.IsEmpty() && !e.Uri.EqualsIgnoreCase("about:blank") && !e.Uri.EqualsIgnoreCase("javascript:void(0);"))
                 {
@@ -976,14 +976,14 @@ namespace quameVik.CoreCefSharp
                 OnChangedProgress(1f);
                 OnLoadingStateChanged(new LoadingStateChangedEventArgs(view.CanGoBack, view.CanGoForward, false));
 
-                OnDocumentAvailabled(sender, null);
+                OnDocumentAvailable(sender, null);
                 OnNavigated(new WebNavigatedEventArgs(view.Source.AbsoluteUri, view.CanGoBack, view.CanGoForward,
                     e.HttpStatusCode));
                 if (_scrollBack) ScrollTo(new Point(0, scroll_position));
             }
             else
             {
-                if (_isAirdroidProtcol)
+                if (_isAirdroidProtocol)
                 {
                     _webView2AsyncWait?.Set();
                     return;
@@ -1104,7 +1104,7 @@ namespace quameVik.CoreCefSharp
                 nameof(OnFrameNavigationStarting));
         }
 
-        private void OnFrameNavigationCompeled(object sender, CoreWebView2NavigationCompletedEventArgs e)
+        private void OnFrameNavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             var url = ((CoreWebView2)sender).Source;
             var scroll_position = _historyPosition.GetValue(url);
@@ -1113,14 +1113,14 @@ namespace quameVik.CoreCefSharp
                 LogContext.Log(
                     $@"Control Name:{Name}==>IsSuccess:{e.IsSuccess}, HttpStatusCode:{e.HttpStatusCode}, " +
                     $@"WebErrorStatus:{e.WebErrorStatus}, Scroll Position:{scroll_position}, Scroll Back:{_scrollBack}, Url:{url}",
-                    nameof(OnFrameNavigationCompeled));
+                    nameof(OnFrameNavigationCompleted));
             }
 
             if (_scrollBack) ScrollTo(new Point(0, scroll_position));
 
             LogContext.Log(
                 $"Control Name:{Name}, Url={url}, NavigationId={e.NavigationId}",
-                nameof(OnFrameNavigationCompeled));
+                nameof(OnFrameNavigationCompleted));
         }
 
         private void OnContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
@@ -1292,7 +1292,7 @@ namespace quameVik.CoreCefSharp
                 ChangedProgress?.Invoke(this, progress));
         }
 
-        private void OnDocumentAvailabled(object sender, EventArgs e)
+        private void OnDocumentAvailable(object sender, EventArgs e)
         {
             EdgeView.UITaskFactory?.StartNew(() => OnDocumentAvailableMainFrame?.Invoke(sender, e));
         }
@@ -1471,7 +1471,7 @@ namespace quameVik.CoreCefSharp
 
                     }
 
-                    _InitializedCoreWebView2 = true;
+                    _initializedCoreWebView2 = true;
                 }
             }
             catch (Exception ex)
@@ -1576,7 +1576,7 @@ namespace quameVik.CoreCefSharp
             _coreWeb.DOMContentLoaded += OnDOMContentLoaded;
             _coreWeb.WebMessageReceived += OnReceivedMessage;
             _coreWeb.FrameNavigationStarting += OnFrameNavigationStarting;
-            _coreWeb.FrameNavigationCompleted += OnFrameNavigationCompeled;
+            _coreWeb.FrameNavigationCompleted += OnFrameNavigationCompleted;
             _coreWeb.ProcessFailed += OnProcessFailed;
 
             if (IsDebugLog)
@@ -1609,7 +1609,7 @@ namespace quameVik.CoreCefSharp
                     _coreWeb.DOMContentLoaded -= OnDOMContentLoaded;
                     _coreWeb.WebMessageReceived -= OnReceivedMessage;
                     _coreWeb.FrameNavigationStarting -= OnFrameNavigationStarting;
-                    _coreWeb.FrameNavigationCompleted -= OnFrameNavigationCompeled;
+                    _coreWeb.FrameNavigationCompleted -= OnFrameNavigationCompleted;
                     _coreWeb.ProcessFailed -= OnProcessFailed;
 
                     if (IsDebugLog)
