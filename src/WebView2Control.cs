@@ -24,7 +24,7 @@ namespace quameVik.CoreCefSharp
 {
     public partial class WebView2Control : Control
     {
-        private const int CNST_SIZE = 16;
+        private const int LoadingGifSize = 16;
         private PictureBox _picLoading;
         private bool _bIsShowGif = true;
 
@@ -150,13 +150,13 @@ namespace quameVik.CoreCefSharp
                 {
                     var type = jmsg.ConvertJsonString("type");
                     if (type.IsEmpty()) return;
-                    jmsg.ConvertJsonValue<int>("x", out int X);
-                    jmsg.ConvertJsonValue<int>("y", out int Y);
+                    jmsg.ConvertJsonValue<int>("x", out int x);
+                    jmsg.ConvertJsonValue<int>("y", out int y);
                     if (type.EqualsIgnoreCase("MouseDown"))
                     {
                         LogContext.Log("MouseDown:" + msg, nameof(ClickDocument));
 
-                        var de = new DocumentEventArgs() { EventType = type, X = X, Y = Y, Contents = source };
+                        var de = new DocumentEventArgs() { EventType = type, X = x, Y = y, Contents = source };
 
                         MouseDownDocument?.Invoke(this, de);
 
@@ -168,7 +168,7 @@ namespace quameVik.CoreCefSharp
                     if (type.EqualsIgnoreCase("DragEnter") || type.EqualsIgnoreCase("DragOver"))
                     {
                         var data = new DataObject(DataFormats.FileDrop, type);
-                        var drag = new DragEventArgs(data, 0, X, Y,
+                        var drag = new DragEventArgs(data, 0, x, y,
                             DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link,
                             DragDropEffects.None);
 
@@ -179,7 +179,7 @@ namespace quameVik.CoreCefSharp
                         }
                         else if (type.EqualsIgnoreCase("DragOver"))
                         {
-                            var de = new DocumentEventArgs() { EventType = type, X = X, Y = Y };
+                            var de = new DocumentEventArgs() { EventType = type, X = x, Y = y };
                             DragOverDocument?.Invoke(this, de);
                             DragOver?.Invoke(this, drag);
                         }
@@ -187,15 +187,15 @@ namespace quameVik.CoreCefSharp
                     else if (type.EqualsIgnoreCase("DragDrop"))
                     {
                         if (IsDebugLog) LogContext.Log("DragDrop:" + msg, nameof(ClickDocument));
-                        jmsg.ConvertJsonValue<JsonArray>("FileList", out JsonArray FileList);
+                        jmsg.ConvertJsonValue<JsonArray>("FileList", out JsonArray fileList);
                         var fileNames = new List<string>();
-                        foreach (JsonString file in FileList)
+                        foreach (JsonString file in fileList)
                         {
                             fileNames.Add(file.Value);
                         }
 
                         var data = new DataObject(DataFormats.FileDrop, fileNames.ToArray());
-                        var drag = new DragEventArgs(data, 0, X, Y,
+                        var drag = new DragEventArgs(data, 0, x, y,
                             DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link,
                             DragDropEffects.None);
                         DragDrop?.Invoke(this, drag);
@@ -203,7 +203,7 @@ namespace quameVik.CoreCefSharp
                     else if (type.EqualsIgnoreCase("DoubleClick"))
                     {
                         var info = jmsg.ConvertJsonString("element");
-                        var de = new DocumentEventArgs() { EventType = type, X = X, Y = Y, Contents = info };
+                        var de = new DocumentEventArgs() { EventType = type, X = x, Y = y, Contents = info };
 
                         DoubleClick?.Invoke(this, de);
                     }
@@ -424,8 +424,8 @@ namespace quameVik.CoreCefSharp
 
                 _picLoading.BackgroundImageLayout = ImageLayout.Stretch;
                 _picLoading.Image = Resources.loading_16;
-                _picLoading.Size = new Size(CNST_SIZE, CNST_SIZE);
-                _picLoading.Location = new Point((Width - CNST_SIZE) / 2, (Height - CNST_SIZE) / 2);
+                _picLoading.Size = new Size(LoadingGifSize, LoadingGifSize);
+                _picLoading.Location = new Point((Width - LoadingGifSize) / 2, (Height - LoadingGifSize) / 2);
                 _picLoading.TabStop = false;
                 _picLoading.Name = "Loading_Picture";
                 _picLoading.TabIndex = 1;
@@ -632,9 +632,9 @@ namespace quameVik.CoreCefSharp
 
         public async void ClearWebView2(DateTime startTime, DateTime endTime)
         {
-            var ace = CoreWebView2BrowsingDataKinds.AllProfile;
+            var dataKinds = CoreWebView2BrowsingDataKinds.AllProfile;
 
-            if (_coreWeb != null) await _coreWeb.Profile.ClearBrowsingDataAsync(ace, startTime, endTime);
+            if (_coreWeb != null) await _coreWeb.Profile.ClearBrowsingDataAsync(dataKinds, startTime, endTime);
         }
 
 
@@ -820,7 +820,7 @@ namespace quameVik.CoreCefSharp
 
 
         #region CTOR
-        internal WebView2Control(string url, int width, int height, string cache_path)
+        internal WebView2Control(string url, int width, int height, string cachePath)
         {
             try
             {
@@ -849,7 +849,7 @@ namespace quameVik.CoreCefSharp
                 Visible = true;
                 Dock = DockStyle.Fill;
 
-                InitializeWebView2(url, cache_path);
+                InitializeWebView2(url, cachePath);
 
                 if (_bIsShowGif)
                     InitialLoadingGif();
@@ -965,10 +965,10 @@ namespace quameVik.CoreCefSharp
             var view = (WebView2)sender;
             var url = view.Source.AbsoluteUri;
 
-            var scroll_position = _historyPosition.GetValue(url);
+            var scrollPosition = _historyPosition.GetValue(url);
             var sb = new StringBuilder();
             sb.Append("Control Name:" + Name + "==>").Append("Navigated: Uri=" + url + ", ")
-                .Append($"NavigationId={e.NavigationId}, ").Append($"Scroll Position={scroll_position}, ")
+                .Append($"NavigationId={e.NavigationId}, ").Append($"Scroll Position={scrollPosition}, ")
                 .Append($"Scroll Back={_scrollBack}");
             LogContext.Log($"{sb}", nameof(OnNavigatedCompleted));
             if (e.IsSuccess)
@@ -979,7 +979,7 @@ namespace quameVik.CoreCefSharp
                 OnDocumentAvailable(sender, null);
                 OnNavigated(new WebNavigatedEventArgs(view.Source.AbsoluteUri, view.CanGoBack, view.CanGoForward,
                     e.HttpStatusCode));
-                if (_scrollBack) ScrollTo(new Point(0, scroll_position));
+                if (_scrollBack) ScrollTo(new Point(0, scrollPosition));
             }
             else
             {
@@ -989,51 +989,51 @@ namespace quameVik.CoreCefSharp
                     return;
                 }
                 var errorCode = CefErrorCode.None;
-                var ErrorText = "None";
+                var errorText = "None";
                 switch (e.WebErrorStatus)
                 {
                     case CoreWebView2WebErrorStatus.Unknown:
                         errorCode = CefErrorCode.None;
-                        ErrorText = "Indicates that an unknown error occurred.";
+                        errorText = "Indicates that an unknown error occurred.";
                         break;
                     case CoreWebView2WebErrorStatus.CannotConnect:
                         errorCode = CefErrorCode.ConnectionFailed;
-                        ErrorText = "Indicates that a connection to the destination was not established.";
+                        errorText = "Indicates that a connection to the destination was not established.";
                         break;
                     case CoreWebView2WebErrorStatus.ConnectionAborted:
                         errorCode = CefErrorCode.ConnectionAborted;
-                        ErrorText = "A connection timed out as a result of not receiving an ACK for data send";
+                        errorText = "A connection timed out as a result of not receiving an ACK for data send";
                         break;
                     case CoreWebView2WebErrorStatus.Disconnected:
                         errorCode = CefErrorCode.InternetDisconnected;
-                        ErrorText = "The Internet connection has been lost";
+                        errorText = "The Internet connection has been lost";
                         break;
                     case CoreWebView2WebErrorStatus.ConnectionReset:
                         errorCode = CefErrorCode.ConnectionReset;
-                        ErrorText = "A connection was reset";
+                        errorText = "A connection was reset";
                         break;
                     case CoreWebView2WebErrorStatus.ServerUnreachable:
                         errorCode = CefErrorCode.AddressUnreachable;
-                        ErrorText = "The IP address is unreachable";
+                        errorText = "The IP address is unreachable";
                         break;
                     case CoreWebView2WebErrorStatus.Timeout:
                         errorCode = CefErrorCode.TimedOut;
-                        ErrorText = "Indicates that the connection has timed out.";
+                        errorText = "Indicates that the connection has timed out.";
                         break;
                     case CoreWebView2WebErrorStatus.UnexpectedError:
                         errorCode = CefErrorCode.Unexpected;
-                        ErrorText = "Indicates that an unexpected error occurred.";
+                        errorText = "Indicates that an unexpected error occurred.";
                         break;
                     case CoreWebView2WebErrorStatus.RedirectFailed:
                         errorCode = CefErrorCode.InvalidRedirect;
-                        ErrorText = "Indicates that the request redirect failed.";
+                        errorText = "Indicates that the request redirect failed.";
                         break;
                 }
 
-                OnNavigateError(new LoadErrorEventArgs(errorCode, ErrorText, view.Source.OriginalString));
+                OnNavigateError(new LoadErrorEventArgs(errorCode, errorText, view.Source.OriginalString));
                 LogContext.Log(
                     "Control Name:" + Name + "==>Navigated Original Url: " + view.Source.OriginalString +
-                    ", ErrorText: " + ErrorText, nameof(OnNavigateError));
+                    ", ErrorText: " + errorText, nameof(OnNavigateError));
             }
 
             LogContext.LogTimeDifference(_navdateTime,
@@ -1065,20 +1065,20 @@ namespace quameVik.CoreCefSharp
                         if (parse.Length == 2)
                             foreach (var item in parse[1].Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
                             {
-                                var objz = item.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                                if (objz.Length == 2)
+                                var pair = item.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                                if (pair.Length == 2)
                                 {
-                                    var v = objz[1];
+                                    var v = pair[1];
                                     if (v.IsDigit())
                                     {
                                         var iv = v.Convert2Int();
-                                        json.Add(objz[0], iv);
+                                        json.Add(pair[0], iv);
                                     }
                                     else
                                     {
                                         if (v.StartsWithIgnoreCase("http") || v.StartsWithIgnoreCase("mailto"))
                                             v = HttpUtility.UrlDecode(v);
-                                        json.Add(objz[0], v);
+                                        json.Add(pair[0], v);
                                     }
                                 }
                             }
@@ -1107,16 +1107,16 @@ namespace quameVik.CoreCefSharp
         private void OnFrameNavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             var url = ((CoreWebView2)sender).Source;
-            var scroll_position = _historyPosition.GetValue(url);
+            var scrollPosition = _historyPosition.GetValue(url);
             if (!e.IsSuccess)
             {
                 LogContext.Log(
                     $@"Control Name:{Name}==>IsSuccess:{e.IsSuccess}, HttpStatusCode:{e.HttpStatusCode}, " +
-                    $@"WebErrorStatus:{e.WebErrorStatus}, Scroll Position:{scroll_position}, Scroll Back:{_scrollBack}, Url:{url}",
+                    $@"WebErrorStatus:{e.WebErrorStatus}, Scroll Position:{scrollPosition}, Scroll Back:{_scrollBack}, Url:{url}",
                     nameof(OnFrameNavigationCompleted));
             }
 
-            if (_scrollBack) ScrollTo(new Point(0, scroll_position));
+            if (_scrollBack) ScrollTo(new Point(0, scrollPosition));
 
             LogContext.Log(
                 $"Control Name:{Name}, Url={url}, NavigationId={e.NavigationId}",
@@ -1257,8 +1257,8 @@ namespace quameVik.CoreCefSharp
 
         private void OnCustomItemSelectedMenuItem(object sender, object e)
         {
-            var contextmenu = (CoreWebView2ContextMenuItem)sender;
-            var kv = _menuMethods.GetValue(contextmenu.CommandId);
+            var menuItem = (CoreWebView2ContextMenuItem)sender;
+            var kv = _menuMethods.GetValue(menuItem.CommandId);
             if (kv.Value != null)
             {
                 MenuObjectRepository.TryCallMethodAsync(kv.Key, kv.Value);
@@ -1316,7 +1316,7 @@ namespace quameVik.CoreCefSharp
                 cachepath = "WebView2Control".Md5();
             }
 
-            var cp = cachepath;
+            var cacheName = cachepath;
             cachepath = Path.Combine(CefSharpSetting.LogFolder, cachepath);
             var args = new StringBuilder();
             try
@@ -1387,7 +1387,7 @@ namespace quameVik.CoreCefSharp
                     var dt = LogContext.ConvertToEast8Time(DateTime.Now);
                     var logFolder = $@"{CefSharpSetting.LogFolder}\edge_debug.{dt:yyyyMMdd}";
 
-                    var logFile = $@"""{logFolder}.{cp}.log""";
+                    var logFile = $@"""{logFolder}.{cacheName}.log""";
                     args.Append($"--enable-logging --log-file={logFile} --v={level} ");
 
                     if (CefSharpSetting.IsDebugNetLog)
@@ -1698,9 +1698,9 @@ namespace quameVik.CoreCefSharp
             }
         }
 
-        internal async void InitializeWebView2(string url, string cache_path)
+        internal async void InitializeWebView2(string url, string cachePath)
         {
-            _cachePath = cache_path;
+            _cachePath = cachePath;
             _preInitializeStartUrl = url;
             _navdateTime = DateTime.Now;
 
