@@ -270,8 +270,7 @@ namespace quameVik.CoreCefSharp
                     });
                 })})();";
 
-            if (!script.IsEmpty())
-                await _coreWeb.ExecuteScriptAsync(script);
+            await _coreWeb.ExecuteScriptAsync(script);
         }
 
         #region JavaScript Extension
@@ -789,7 +788,7 @@ namespace quameVik.CoreCefSharp
 
         [DefaultValue(false)] public bool AllowEmbedLoading { get; set; } = false;
 
-        public new bool ScrollBarsEnabled { get; set; } = true;
+        public bool ScrollBarsEnabled { get; set; } = true;
 
         [DefaultValue(false)]
         public bool InnerFormatJson
@@ -1058,8 +1057,6 @@ namespace quameVik.CoreCefSharp
                         .Split(new[] { '?' }, StringSplitOptions.RemoveEmptyEntries);
                     if (parse.Length == 1 || parse.Length == 2)
                     {
-                        var inner = string.Empty;
-
                         var json = new JsonObject { { "action", parse[0] } };
 
                         if (parse.Length == 2)
@@ -1083,7 +1080,7 @@ namespace quameVik.CoreCefSharp
                                 }
                             }
 
-                        inner = JsonParser.SaveString(json);
+                        var inner = JsonParser.SaveString(json);
 
                         if (!inner.IsEmpty())
                         {
@@ -1223,7 +1220,7 @@ namespace quameVik.CoreCefSharp
                                     {
                                         if (!_menuMethods.ContainsKey(custMenu.CommandId))
                                         {
-                                            _menuMethods?.Add(custMenu.CommandId, kv);
+                                            _menuMethods.Add(custMenu.CommandId, kv);
                                         }
                                         else
                                         {
@@ -1417,7 +1414,7 @@ namespace quameVik.CoreCefSharp
 
             try
             {
-                _webView2Environment = await CoreWebView2Environment.CreateAsync(null!, cachepath, envOptions);
+                _webView2Environment = await CoreWebView2Environment.CreateAsync(null, cachepath, envOptions);
             }
             catch
             {
@@ -1635,7 +1632,7 @@ namespace quameVik.CoreCefSharp
                     LogContext.Log(e, nameof(DisposeCoreWebEvent));
                 }
 
-                _coreWeb = null!;
+                _coreWeb = null;
             }
         }
 
@@ -1799,14 +1796,14 @@ namespace quameVik.CoreCefSharp
                     _webView.KeyDown -= OnWebViewKeyDown;
                     Controls.Remove(_webView);
                     _webView?.Dispose();
-                    _webView = null!;
+                    _webView = null;
                 }
 
                 if (_picLoading != null)
                 {
                     Controls.Remove(_picLoading);
                     _picLoading?.Dispose();
-                    _picLoading = null!;
+                    _picLoading = null;
                 }
             }
             catch (Exception ex)
