@@ -60,7 +60,7 @@ namespace quameVik.CoreCefSharp.Tests
         }
 
         [Fact]
-        public void BrowserProcessJobs()
+        public void ACrashedPageReloadsAndBrowsingDataCanBeCleared()
         {
             Ui.Run(async () =>
             {
